@@ -1,0 +1,8 @@
+namespace BravaLor.Datasources.RUS2015.Support
+{
+    public enum DatasourceFieldType
+    {
+        Default,
+        PhoneNumber
+    }
+}
