@@ -269,7 +269,7 @@ namespace BravaLor.Datasources.ADO.RUS2015
 
             if (Recordset.RecordCount != 0)
             {
-                object[,] recordsetArray = Recordset.GetRows();
+                object[,] recordsetArray = (object[,])Recordset.GetRows();
                 for (int i = 0; i < Recordset.Fields.Count; i++)
                 {
                     if (Recordset.Fields[i].Name.Contains(FieldName))
@@ -320,7 +320,7 @@ namespace BravaLor.Datasources.ADO.RUS2015
                 {
                     fireLog(DatasourceLogLevel.Trace, $"Use Select Count(*) to count records");
                     recordset.Open($"SELECT COUNT(*) FROM ({SelectCommand}) AS Counter", _connection, CursorTypeEnum.adOpenStatic, LockTypeEnum.adLockReadOnly);
-                    int result = (int)recordset.Fields[0].Value;
+                    int result = Convert.ToInt32(recordset.Fields[0].Value);
                     fireLog(DatasourceLogLevel.Trace, $"Select Count(*) result: {result}");
                     return result;
                 }
