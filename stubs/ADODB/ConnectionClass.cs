@@ -1,5 +1,6 @@
 // Stand-in for Microsoft ADO: the Connection object. A connection string without a Provider, or with
-// Provider=MSDASQL, goes to unixODBC (see Odbc.cs).
+// Provider=MSDASQL, goes to unixODBC (see Odbc.cs); Provider=Microsoft.ACE.OLEDB.12.0 opens the workbook
+// named by Data Source (see ExcelWorkbook.cs).
 namespace ADODB
 {
     using System;
@@ -11,6 +12,7 @@ namespace ADODB
     public class ConnectionClass : Connection
     {
         private IntPtr _odbcConnection;
+        private ExcelWorkbook _workbook;
 
         public string ConnectionString { get; set; }
 
@@ -27,6 +29,12 @@ namespace ADODB
             if (!string.IsNullOrEmpty(ConnectionString)) this.ConnectionString = ConnectionString;
             var properties = new DbConnectionStringBuilder { ConnectionString = this.ConnectionString };
             string provider = properties.TryGetValue("Provider", out object value) ? (string)value : "MSDASQL";
+            if (provider.Equals("Microsoft.ACE.OLEDB.12.0", StringComparison.OrdinalIgnoreCase))
+            {
+                _workbook = new ExcelWorkbook((string)properties["Data Source"]);
+                State = (int)ObjectStateEnum.adStateOpen;
+                return;
+            }
             if (!provider.StartsWith("MSDASQL", StringComparison.OrdinalIgnoreCase))
                 throw new COMException($"Provider cannot be found: {provider}");
 
@@ -42,8 +50,9 @@ namespace ADODB
         {
             if (State == (int)ObjectStateEnum.adStateClosed)
                 throw new COMException("Operation is not allowed when the object is closed.");
-            Odbc.Disconnect(_odbcConnection);
+            if (_workbook == null) Odbc.Disconnect(_odbcConnection);
             _odbcConnection = IntPtr.Zero;
+            _workbook = null;
             State = (int)ObjectStateEnum.adStateClosed;
         }
 
@@ -78,11 +87,14 @@ namespace ADODB
         /// <summary>Runs a statement for Recordset.Open.</summary>
         internal void Execute(string Statement, List<string> Names, List<object[]> Rows)
         {
-            Odbc.Execute(_odbcConnection, Statement, Names, Rows);
+            if (_workbook != null) _workbook.Select(Statement, Names, Rows);
+            else Odbc.Execute(_odbcConnection, Statement, Names, Rows);
         }
 
         private List<object[]> tables(string Catalog, string Schema, string Table, string TableType)
         {
+            if (_workbook != null)
+                return _workbook.SheetNames.Where(n => (TableType ?? "TABLE") == "TABLE").Select(n => new object[] { null, null, n, "TABLE" }).ToList();
             return Odbc.Tables(_odbcConnection, Catalog ?? DefaultDatabase, Schema, Table ?? "%", TableType);
         }
     }
