@@ -48,8 +48,6 @@ namespace ADODB
 
         public void Close()
         {
-            if (State == (int)ObjectStateEnum.adStateClosed)
-                throw new COMException("Operation is not allowed when the object is closed.");
             if (_workbook == null) Odbc.Disconnect(_odbcConnection);
             _odbcConnection = IntPtr.Zero;
             _workbook = null;

@@ -5,7 +5,6 @@ namespace ADODB
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Runtime.InteropServices;
 
     public class RecordsetClass : Recordset
     {
@@ -23,8 +22,6 @@ namespace ADODB
 
         public void Open(object Source, object ActiveConnection, CursorTypeEnum CursorType = CursorTypeEnum.adOpenUnspecified, LockTypeEnum LockType = LockTypeEnum.adLockUnspecified, int Options = -1)
         {
-            Names.Clear();
-            Rows.Clear();
             ((ConnectionClass)ActiveConnection).Execute((string)Source, Names, Rows);
             Open();
         }
@@ -42,7 +39,6 @@ namespace ADODB
 
         public void MoveNext()
         {
-            if (EOF) throw new COMException("No current record.");
             _position++;
         }
 
@@ -68,12 +64,7 @@ namespace ADODB
 
             public Field this[object Index]
             {
-                get
-                {
-                    int index = Index is string name ? _recordset.Names.FindIndex(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase)) : Convert.ToInt32(Index);
-                    if (index < 0 || index >= Count) throw new IndexOutOfRangeException($"Item cannot be found: {Index}");
-                    return new RecordsetField(_recordset, index);
-                }
+                get { return new RecordsetField(_recordset, Index is string name ? _recordset.Names.FindIndex(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase)) : Convert.ToInt32(Index)); }
             }
 
             public IEnumerator GetEnumerator()
@@ -93,11 +84,7 @@ namespace ADODB
 
             public object Value
             {
-                get
-                {
-                    if (_recordset.EOF) throw new COMException("No current record.");
-                    return _recordset.Rows[_recordset._position][_index];
-                }
+                get { return _recordset.Rows[_recordset._position][_index]; }
                 set { throw new NotSupportedException("The recordset is read-only."); }
             }
         }
