@@ -30,19 +30,17 @@ namespace ADODB
             var properties = new DbConnectionStringBuilder { ConnectionString = this.ConnectionString };
             string provider = properties.TryGetValue("Provider", out object value) ? (string)value : "MSDASQL";
             if (provider.Equals("Microsoft.ACE.OLEDB.12.0", StringComparison.OrdinalIgnoreCase))
-            {
                 _workbook = new ExcelWorkbook((string)properties["Data Source"]);
-                State = (int)ObjectStateEnum.adStateOpen;
-                return;
+            else if (provider.StartsWith("MSDASQL", StringComparison.OrdinalIgnoreCase))
+            {
+                var odbc = new DbConnectionStringBuilder(true) { ConnectionString = this.ConnectionString };
+                odbc.Remove("Provider");
+                if (!string.IsNullOrEmpty(UserID)) odbc["UID"] = UserID;
+                if (!string.IsNullOrEmpty(Password)) odbc["PWD"] = Password;
+                _odbcConnection = Odbc.Connect(odbc.ConnectionString);
             }
-            if (!provider.StartsWith("MSDASQL", StringComparison.OrdinalIgnoreCase))
+            else
                 throw new COMException($"Provider cannot be found: {provider}");
-
-            var odbc = new DbConnectionStringBuilder(true) { ConnectionString = this.ConnectionString };
-            odbc.Remove("Provider");
-            if (!string.IsNullOrEmpty(UserID)) odbc["UID"] = UserID;
-            if (!string.IsNullOrEmpty(Password)) odbc["PWD"] = Password;
-            _odbcConnection = Odbc.Connect(odbc.ConnectionString);
             State = (int)ObjectStateEnum.adStateOpen;
         }
 
