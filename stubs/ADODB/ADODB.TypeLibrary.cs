@@ -1,5 +1,5 @@
 // Stand-in for Microsoft ADO (msado15): the parts of its type library that the plug-in uses and
-// src/SOLUTION_LGX7/Datasources.ADO.RUS2013/ADODB.cs does not hold. The coclass interfaces are created
+// src/ADODB/ADODB.cs does not hold. The coclass interfaces are created
 // as ConnectionClass and RecordsetClass of this folder.
 namespace ADODB
 {
