@@ -28,7 +28,7 @@ namespace BravaLor.Datasources.ADO.RUS2015
 
         protected override string DatasourceInitialize(string JsonDatasourceSettings, bool FullImport)
         {
-            fireLog(DatasourceLogLevel.Start, String.Format("Initialize ADO datasource."));
+            fireLog(DatasourceLogLevel.Start, "Initialize ADO datasource.");
             _settings = JsonConvert.DeserializeObject<ADOSettings>(JsonDatasourceSettings);
 
             if (_settings == null)
@@ -106,7 +106,7 @@ namespace BravaLor.Datasources.ADO.RUS2015
                 response.Schema = new Dictionary<string, IEnumerable<string>>();
                 if (catalogs != null && catalogs.Count() > 0)
                 {
-                    fireLog(DatasourceLogLevel.StartEndMethod, String.Format("ADO GetSchemaInfoFromSource: {0} catalogs found. Retrieving tables and views of all catalogs", catalogs.Count().ToString()));
+                    fireLog(DatasourceLogLevel.StartEndMethod, String.Format("ADO GetSchemaInfoFromSource: {0} catalogs found. Retrieving tables and views of all catalogs", catalogs.Count()));
                     foreach (String catalog in catalogs)
                     {
                         // get tables and view for the catalog
@@ -135,7 +135,7 @@ namespace BravaLor.Datasources.ADO.RUS2015
             }
             else
             {
-                fireLog(DatasourceLogLevel.Test, String.Format("No default database, try catch tables and views."));
+                fireLog(DatasourceLogLevel.Test, "No default database, try catch tables and views.");
                 fireLog(DatasourceLogLevel.StartEndMethod, "ADO GetSchemaInfoFromSource: no default database. Retrieving tables and views of the default database");
                 List<String> tablesAndViews = this.GetTableAndViewNames();
                 response.Schema = new Dictionary<string, IEnumerable<string>>();

@@ -390,7 +390,7 @@ namespace BravaLor.Datasources.ADO.RUS2015
 
         private string validateSelectCommand(string SelectQuery)
         {
-            string[] SelectArray = SelectQuery.Split(';').ToArray();
+            string[] SelectArray = SelectQuery.Split(';');
             if (SelectArray != null && !string.IsNullOrEmpty(SelectArray[0]) && SelectArray[0].StartsWith("select", true, null))
                 return SelectArray[0];
             else

@@ -1,6 +1,3 @@
-using BravaLor.Datasources.ADO.RUS2015;
-using Newtonsoft.Json;
-
 namespace BravaLor.Datasources.ADO.RUS2015
 {
     public class ADOGetInfoRequest

@@ -46,7 +46,7 @@ namespace BravaLor.Datasources.ADO.RUS2015.Excel
         /// <returns>JSON object containing the datasource settings.</returns>
         protected override string DatasourceInitialize(string JsonDatasourceSettings, bool FullImport)
         {
-            fireLog(DatasourceLogLevel.DebugExtended, string.Format("Initialize Excel ADO datasource."));
+            fireLog(DatasourceLogLevel.DebugExtended, "Initialize Excel ADO datasource.");
             _settings = JsonConvert.DeserializeObject<ExcelADOSettings>(JsonDatasourceSettings);
             if (_settings == null)
             {
@@ -199,7 +199,7 @@ namespace BravaLor.Datasources.ADO.RUS2015.Excel
                 string connectionstring = createConnectionString(Request.File);
                 fireLog(DatasourceLogLevel.Debug, string.Format("Create ADO connection using ConnectionString={0}", connectionstring));
                 Connect(connectionstring);
-                fireLog(DatasourceLogLevel.Debug, String.Format("Catch tables from Excel ADO Datasource, which contain available sheets"));
+                fireLog(DatasourceLogLevel.Debug, "Catch tables from Excel ADO Datasource, which contain available sheets");
                 response.Sheets = GetTableNames();
                 return response;
             }
